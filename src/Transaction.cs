@@ -30,7 +30,7 @@ namespace MoneyWentWhere.DataModel
         /// </summary>
         internal Transaction(Account account, TransactionKind kind, decimal amount = 0)
         {
-            account.AssertNotNull(" account");
+            account.AssertNotNull("account");
             DataSet = account.DataSet;
             Date = DateTime.Now;
             _kind = kind;
