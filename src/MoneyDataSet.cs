@@ -156,7 +156,7 @@ namespace MoneyWentWhere.DataModel
         public void SaveXml(string filename)
         {
             _filename = filename;
-            var serializer = new DataContractSerializer(typeof(MoneyDataSet));
+            var serializer = GetSerializer();
             var settings = new XmlWriterSettings();
             settings.Indent = true;
             using (var writer = XmlWriter.Create(_filename, settings))
