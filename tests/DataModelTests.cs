@@ -14,7 +14,7 @@ namespace MoneyWentWhere.DataModel.Tests
     public class DataModelTests
     {
         [Fact]
-        public void J1_CreateStartsWithOneEmptyDefaultAccount()
+        public void CreateStartsWithOneEmptyDefaultAccount()
         {
             var ds = MoneyDataSet.Create();
 
@@ -30,7 +30,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J2_CurrentIsHeldByTheDefaultFile()
+        public void CurrentIsHeldByTheDefaultFile()
         {
             var current = MoneyDataSet.Current;
 
@@ -40,7 +40,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J3_NewAccountsGetTheirOpenEntryAndTheDefaultCurrency()
+        public void NewAccountsGetTheirOpenEntryAndTheDefaultCurrency()
         {
             var ds = MoneyDataSet.Create();
             ds.DefaultCurrency = Currency.EUR;
@@ -58,7 +58,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J4_RecordedTransactionsAreListedAndCounted()
+        public void RecordedTransactionsAreListedAndCounted()
         {
             var ds = MoneyDataSet.Create();
             var account = ds.CreateAccount("Bank");
@@ -75,7 +75,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J5_EditedAmountAndAccountMoveTheBalances()
+        public void EditedAmountAndAccountMoveTheBalances()
         {
             var ds = MoneyDataSet.Create();
             var cash = ds.DefaultAccount;
@@ -91,7 +91,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J6_SetBalanceRecordsTheDifferenceInANewReconcileEntry()
+        public void SetBalanceRecordsTheDifferenceInANewReconcileEntry()
         {
             var ds = MoneyDataSet.Create();
             var account = ds.DefaultAccount;
@@ -107,7 +107,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J7_DeletingATransactionUndoesItAndOpenEntriesAreRefused()
+        public void DeletingATransactionUndoesItAndOpenEntriesAreRefused()
         {
             var ds = MoneyDataSet.Create();
             var account = ds.DefaultAccount;
@@ -122,7 +122,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J8_DeletingAnAccountTakesItsEntriesAndMovesTheDefault()
+        public void DeletingAnAccountTakesItsEntriesAndMovesTheDefault()
         {
             var ds = MoneyDataSet.Create();
             var first = ds.DefaultAccount;
@@ -138,7 +138,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J9_SaveAndLoadBringBackTheWholeSet()
+        public void SaveAndLoadBringBackTheWholeSet()
         {
             var ds = MoneyDataSet.Create();
             var bank = ds.CreateAccount("Bank");
@@ -173,7 +173,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J9_LoadRefusesAFileWithNoAccounts()
+        public void LoadRefusesAFileWithNoAccounts()
         {
             var file = Path.GetTempFileName();
             try
@@ -191,7 +191,7 @@ namespace MoneyWentWhere.DataModel.Tests
         }
 
         [Fact]
-        public void J10_AccountConvertsToItsNameAndBack()
+        public void AccountConvertsToItsNameAndBack()
         {
             var converter = TypeDescriptor.GetConverter(typeof(Account));
             var account = MoneyDataSet.Current.Accounts[0];
